@@ -64,7 +64,7 @@ namespace ValheimMapSyncBepinex
         //Required Awake method based on Bepinex
         public void Awake()
         {
-            Harmony.CreateAndPatchAll(typeof(MapSyncPlugin));
+            new Harmony("dorberel.plugins.MapSyncPlugin").PatchAll();
         }
 
         /// <summary>
