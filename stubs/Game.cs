@@ -63,10 +63,7 @@ public class Talker
 {
     public enum Type
     {
-        Whisper,
-        Normal,
-        Shout,
-        Ping
+        Whisper
     }
 }
 
