@@ -32,9 +32,10 @@ namespace Example
                 {
                     case "explore":
                         int left = int.Parse(words[1]), bottom = int.Parse(words[2]);
-                        for (int y = bottom; y < bottom + int.Parse(words[4]); y++)
+                        int right = left + int.Parse(words[3]), top = bottom + int.Parse(words[4]);
+                        for (int y = bottom; y < top; y++)
                         {
-                            for (int x = left; x < left + int.Parse(words[3]); x++)
+                            for (int x = left; x < right; x++)
                             {
                                 minimap.m_explored[y * 2048 + x] = true;
                             }

@@ -2,8 +2,6 @@
 // and what the host's part sets (the key that goes down in a frame, the frame's length).
 namespace UnityEngine
 {
-    using System;
-
     /// <summary>
     /// Keys that the settings may name.
     /// </summary>
