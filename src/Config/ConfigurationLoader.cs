@@ -79,7 +79,7 @@ namespace Config
                     {
                         String line;
                         line = sr.ReadLine();
-                        line.Trim();
+                        line = line.Trim();
                         if (line.StartsWith("#") || string.IsNullOrEmpty(line))
                         {
                             // Comment

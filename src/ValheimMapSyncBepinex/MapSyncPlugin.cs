@@ -173,6 +173,7 @@ namespace ValheimMapSyncBepinex
             catch (Exception ex)
             {
                 new BepInEx.Logging.ConsoleLogListener().LogEvent(new object(), new BepInEx.Logging.LogEventArgs(ex.Message, BepInEx.Logging.LogLevel.Error, new BepInEx.Logging.ManualLogSource("MapSync Mod")));
+                Clear();
             }
 
             return true;
@@ -385,6 +386,8 @@ namespace ValheimMapSyncBepinex
             if (___m_explored.Length != ExplorationData.Length)
             {
                 PrintOut("Map data resolution error.");
+                Clear();
+                return;
             }
             else
             {
