@@ -105,11 +105,11 @@ namespace ValheimMapSyncBepinex
         /// <param name="log"></param>
         public static void PrintOut(string log)
         {
-            Console conzole = Console.instance;
-            if (conzole == null)
+            Console console = Console.instance;
+            if (console == null)
                 return;
 
-            conzole.Print(log);
+            console.Print(log);
         }
 
         #endregion Console
@@ -227,7 +227,7 @@ namespace ValheimMapSyncBepinex
                         continue;
                     }
                     _Count = Math.Min(_Count, ExplorationData.Length - calculatedIndex);
-                    for (int assCount = 0; assCount < _Count; assCount++)
+                    for (int k = 0; k < _Count; k++)
                     {
                         ExplorationData[calculatedIndex] = (_Val == 1) ? true : false;
                         calculatedIndex++;
