@@ -97,8 +97,7 @@ namespace Config
             if (EnabledOnStartupValue.HasValue) return EnabledOnStartupValue.Value;
 
             //Parse and return from cache
-            bool k = true;
-            if (bool.TryParse(EnabledOnStartup, out k))
+            if (bool.TryParse(EnabledOnStartup, out bool k))
             {
                 EnabledOnStartupValue = k;
             }

@@ -1,10 +1,8 @@
 namespace Config
 {
-    using global::Config;
     using System;
     using System.Collections.Generic;
     using System.IO;
-    using System.Linq;
     using System.Reflection;
 
     /// <summary>
@@ -77,8 +75,7 @@ namespace Config
                 {
                     while (!sr.EndOfStream)
                     {
-                        String line;
-                        line = sr.ReadLine();
+                        String line = sr.ReadLine();
                         line = line.Trim();
                         if (line.StartsWith("#") || string.IsNullOrEmpty(line))
                         {

@@ -229,7 +229,7 @@ namespace ValheimMapSyncBepinex
                     _Count = Math.Min(_Count, ExplorationData.Length - calculatedIndex);
                     for (int k = 0; k < _Count; k++)
                     {
-                        ExplorationData[calculatedIndex] = (_Val == 1) ? true : false;
+                        ExplorationData[calculatedIndex] = _Val == 1;
                         calculatedIndex++;
                     }
                 }
@@ -309,26 +309,25 @@ namespace ValheimMapSyncBepinex
 
                 Chat chat = Chat.instance;
 
-                int _num = PacketNum;
-                int _step = ___m_explored.Length / _num;
+                int _step = ___m_explored.Length / PacketNum;
                 
                         string _message = "";
                         int _count = _step;
-                        int _spare = ___m_explored.Length - (_step * _num);
-                        for (int i = 0; i <= _num; i++)
+                        int _spare = ___m_explored.Length - (_step * PacketNum);
+                        for (int i = 0; i <= PacketNum; i++)
                         {
-                            _message = $"START_{i.ToString()}#";
+                            _message = $"START_{i}#";
                             int _value0 = 0;
                             int _value1 = 0;
 
-                            if (i == _num)
+                            if (i == PacketNum)
                             {
                                 _count = _spare;
                             }
 
                             for (int j = 0; j < _count; j++)
                             {
-                                if (___m_explored[i * _step + j] == true)
+                                if (___m_explored[i * _step + j])
                                 {
                                     if (_value0 > 0)
                                     {
