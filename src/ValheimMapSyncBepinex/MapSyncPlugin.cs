@@ -27,17 +27,17 @@ namespace ValheimMapSyncBepinex
         private static float cooldownTimerBase = 10f;
 
         //Calculated global cooldown timer.
-        private static float cooldownTimer = 10f;
+        private static float cooldownTimer = cooldownTimerBase;
 
         //Cooldown timer for displaying resolution info.
         private static float cooldownTimerResolutionBase = 2f;
 
         //Current cooldown timer for resolution info displaying.
-        private static float cooldownTimerResolution = 2f;
+        private static float cooldownTimerResolution = cooldownTimerResolutionBase;
 
         private static float cooldownTimerToggleBase = 0.5f;
 
-        private static float cooldownTimerToggle = 0.5f;
+        private static float cooldownTimerToggle = cooldownTimerToggleBase;
 
         //List of received map exploration packets.
         private static List<String> ReceivedPackets = new List<String>();
